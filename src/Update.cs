@@ -220,6 +220,8 @@ namespace UpdateThread
 
                 //获取文件夹下的所有压缩包
                 string[] FileArr = Directory.GetFiles(sDir);
+                //按版本号顺序解压，9.zip在10.zip之前
+                Array.Sort(FileArr, (a, b) => a.Length != b.Length ? a.Length - b.Length : string.CompareOrdinal(a, b));
 
                 if (FileArr.Length > 0)
                 {
