@@ -129,7 +129,7 @@ namespace UpdateThread
                 ProcessStartInfo usbinfo = new ProcessStartInfo();
                 usbinfo.FileName = wgetpath;
                 usbinfo.Arguments = subparam;
-                usbinfo.WorkingDirectory = @"c:\";
+                usbinfo.WorkingDirectory = appPath;
                 usbinfo.WindowStyle = ProcessWindowStyle.Hidden;
 
                 //启动进程
@@ -179,7 +179,7 @@ namespace UpdateThread
                 ProcessStartInfo usbinfo = new ProcessStartInfo();
                 usbinfo.FileName = wgetpath;
                 usbinfo.Arguments = subparam;
-                usbinfo.WorkingDirectory = @"c:\";
+                usbinfo.WorkingDirectory = appPath;
                 usbinfo.WindowStyle = ProcessWindowStyle.Hidden;
                 
                 //启动进程
