@@ -71,7 +71,7 @@ namespace UpdateThread
             {
                 string[] files = GetFileList(ftpServerIP, WebRequestMethods.Ftp.ListDirectory);
 
-                flag = true;
+                flag = files != null;
             }
             catch
             {
