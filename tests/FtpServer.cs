@@ -56,6 +56,7 @@ namespace UpdateThread.Tests
         {
             if (!process.HasExited)
                 process.Kill();
+            process.WaitForExit(10000);
             process.Close();
         }
     }
