@@ -21,17 +21,18 @@ namespace UpdateThread
             Process[] sourceProcess = Process.GetProcesses();
             foreach (Process subpro in sourceProcess)
             {
-                if ((string.Compare(subpro.ProcessName, "EasyTest", true) == 0) || (string.Compare(subpro.ProcessName, "Rserver", true) == 0))
+                //列出后已退出的进程，读取名称时会抛出异常
+                try
                 {
-                    try
+                    if ((string.Compare(subpro.ProcessName, "EasyTest", true) == 0) || (string.Compare(subpro.ProcessName, "Rserver", true) == 0))
                     {
                         subpro.Kill();
                         subpro.CloseMainWindow();
                         subpro.Close();
                     }
-                    catch (System.Exception)
-                    {
-                    }
+                }
+                catch (System.Exception)
+                {
                 }
             }
         }
@@ -52,19 +53,26 @@ namespace UpdateThread
             Process[] sourceProcess = Process.GetProcesses();
             foreach (Process subpro in sourceProcess)
             {
-                if ((string.Compare(subpro.ProcessName, "EasyTest", true) == 0) && (string.Compare(subpro.MainModule.FileName, (Application.StartupPath + "\\EasyTest.exe"), true) == 0))
+                //列出后已退出或无法读取主模块的进程，读取时会抛出异常，跳过
+                try
                 {
-                    // 还未退出完整，等待
-                    m_info.Text = "源程序还未完全退出，等待中...";
-                    Application.DoEvents();
-                    try
+                    if ((string.Compare(subpro.ProcessName, "EasyTest", true) == 0) && (string.Compare(subpro.MainModule.FileName, (Application.StartupPath + "\\EasyTest.exe"), true) == 0))
                     {
-                        subpro.WaitForExit();
+                        // 还未退出完整，等待
+                        m_info.Text = "源程序还未完全退出，等待中...";
+                        Application.DoEvents();
+                        try
+                        {
+                            subpro.WaitForExit();
+                        }
+                        catch (System.Exception e1)
+                        {
+                            MessageBox.Show(e1.Message.ToString());
+                        }
                     }
-                    catch (System.Exception e1)
-                    {
-                        MessageBox.Show(e1.Message.ToString());
-                    }
+                }
+                catch (System.Exception)
+                {
                 }
             }
 

@@ -4,10 +4,6 @@ using System.IO;
 using System.IO.Compression;
 using Xunit;
 
-// Update.exe looks through every running process at its start: under Mono one that ends meanwhile
-// (another test's) makes it throw, so the tests run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace UpdateThread.Tests
 {
     // A temporary copy of the built program folder (program/), where the programs run as a user runs them.

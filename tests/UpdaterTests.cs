@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -9,13 +10,24 @@ namespace UpdateThread.Tests
         public void UpdateExeAppliesPackagesInVersionOrderAndRestartsEasyTest()
         {
             string dir = ProgramFolder.Copy();
-            ProgramFolder.Zip(Path.Combine(dir, "ETUP", "1.zip"), "Extract/a.txt", "v1", "Extract/sub/b.txt", "s1");
-            ProgramFolder.Zip(Path.Combine(dir, "ETUP", "2.zip"), "Extract/a.txt", "v2");
+            ProgramFolder.Zip(Path.Combine(dir, "ETUP", "9.zip"), "Extract/a.txt", "v9", "Extract/sub/b.txt", "s9");
+            ProgramFolder.Zip(Path.Combine(dir, "ETUP", "10.zip"), "Extract/a.txt", "v10");
 
-            string output = ProgramFolder.Run(dir, "Update.exe");
+            // on a busy machine: other programs start and end while Update.exe looks through the processes
+            Process busy = Process.Start(new ProcessStartInfo("sh", "-c \"while :; do /bin/true; done\"") { UseShellExecute = false });
+            string output;
+            try
+            {
+                output = ProgramFolder.Run(dir, "Update.exe");
+            }
+            finally
+            {
+                busy.Kill();
+                busy.Close();
+            }
 
-            Assert.Equal("v2", File.ReadAllText(Path.Combine(dir, "a.txt")));
-            Assert.Equal("s1", File.ReadAllText(Path.Combine(dir, "sub", "b.txt")));
+            Assert.Equal("v10", File.ReadAllText(Path.Combine(dir, "a.txt")));
+            Assert.Equal("s9", File.ReadAllText(Path.Combine(dir, "sub", "b.txt")));
             Assert.False(Directory.Exists(Path.Combine(dir, "Extract")));
             Assert.Empty(Directory.GetFiles(Path.Combine(dir, "ETUP")));
             Assert.Contains("EasyTest started", output);
