@@ -121,8 +121,8 @@ namespace UpdateThread
                         subcount += 1;
                 }
 
-                //wget规则添加参数
-                string subparam = string.Format(@" -a Ftplog.txt -P ""{0}"" -r -nH --cut-dirs={2} ""{1}""", destination.Replace("\"", string.Empty), sourceDir.Replace("\"", string.Empty), subcount - 3);
+                //wget规则添加参数，用户名和密码同ftp连接
+                string subparam = string.Format(@" -a Ftplog.txt -P ""{0}"" -r -nH --cut-dirs={2} --ftp-user=""{3}"" --ftp-password=""{4}"" ""{1}""", destination.Replace("\"", string.Empty), sourceDir.Replace("\"", string.Empty), subcount - 3, ftpUserID.Replace("\"", string.Empty), ftpPassword.Replace("\"", string.Empty));
                 //获取wget的路径
                 string wgetpath = appPath + "\\Utility\\wget\\wget.exe";
                 //wget参数设置
@@ -171,8 +171,8 @@ namespace UpdateThread
                         subcount += 1;
                 }
 
-                //wget规则添加参数
-                string subparam = string.Format(@" -a Ftplog.txt -P ""{0}"" -r -nH --cut-dirs={2} ""{1}""", destination.Replace("\"", string.Empty), sourceDir.Replace("\"", string.Empty), subcount - 3);
+                //wget规则添加参数，用户名和密码同ftp连接
+                string subparam = string.Format(@" -a Ftplog.txt -P ""{0}"" -r -nH --cut-dirs={2} --ftp-user=""{3}"" --ftp-password=""{4}"" ""{1}""", destination.Replace("\"", string.Empty), sourceDir.Replace("\"", string.Empty), subcount - 3, ftpUserID.Replace("\"", string.Empty), ftpPassword.Replace("\"", string.Empty));
                 //获取wget的路径
                 string wgetpath = appPath + "\\Utility\\wget\\wget.exe";
                 //wget参数设置

@@ -15,7 +15,7 @@ namespace UpdateThread.Tests
                 string dir = ProgramFolder.Copy();
 
                 // Run returns once wget, Update.exe and the restarted EasyTest.exe have ended too.
-                string output = ProgramFolder.Run(dir, "EasyTest.exe", server.Address + " anonymous x");
+                string output = ProgramFolder.Run(dir, "EasyTest.exe", server.Address + " update secret");
 
                 Assert.Equal("v2", File.ReadAllText(Path.Combine(dir, "a.txt")));
                 Assert.Equal("s1", File.ReadAllText(Path.Combine(dir, "sub", "b.txt")));
@@ -34,7 +34,7 @@ namespace UpdateThread.Tests
                 Directory.CreateDirectory(Path.Combine(dir, "ETUP"));
                 File.WriteAllText(Path.Combine(dir, "ETUP", "Version.txt"), "2");
 
-                string output = ProgramFolder.Run(dir, "EasyTest.exe", server.Address + " anonymous x");
+                string output = ProgramFolder.Run(dir, "EasyTest.exe", server.Address + " update secret");
 
                 Assert.Single(Directory.GetFiles(Path.Combine(dir, "ETUP")));
                 Assert.False(File.Exists(Path.Combine(dir, "Ftplog.txt")));

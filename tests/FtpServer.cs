@@ -7,8 +7,8 @@ using System.Threading;
 
 namespace UpdateThread.Tests
 {
-    // The update server: pyftpdlib serving a folder of the test's own on a free loopback port,
-    // holding Resourcepool/ETUP/Version.txt (2), 1.zip and 2.zip.
+    // The update server: pyftpdlib serving a folder of the test's own on a free loopback port to the user
+    // "update" with the password "secret" (no anonymous login), holding Resourcepool/ETUP/Version.txt (2), 1.zip and 2.zip.
     sealed class FtpServer : IDisposable
     {
         public readonly string Root = Path.Combine(Path.GetTempPath(), "update-ftp-" + Guid.NewGuid().ToString("N"));
@@ -28,7 +28,7 @@ namespace UpdateThread.Tests
             listener.Stop();
             Address = "127.0.0.1:" + port;
 
-            ProcessStartInfo info = new ProcessStartInfo("/usr/bin/python3", "-m pyftpdlib -i 127.0.0.1 -p " + port + " -d \"" + Root + "\"");
+            ProcessStartInfo info = new ProcessStartInfo("/usr/bin/python3", "-m pyftpdlib -i 127.0.0.1 -p " + port + " -u update -P secret -d \"" + Root + "\"");
             info.UseShellExecute = false;
             info.RedirectStandardError = true;
             process = Process.Start(info);

@@ -13,7 +13,7 @@ namespace UpdateThread.Tests
             Ftp ftp;
             using (FtpServer server = new FtpServer())
             {
-                ftp = new Ftp("ftp://" + server.Address + "/Resourcepool/", "anonymous", "x", appPath);
+                ftp = new Ftp("ftp://" + server.Address + "/Resourcepool/", "update", "secret", appPath);
 
                 Assert.Equal(new[] { "ETUP" }, ftp.GetFileList());
                 Assert.Equal(new[] { "1.zip", "2.zip", "Version.txt" }, ftp.GetFileList("ETUP").OrderBy(name => name));
@@ -36,7 +36,7 @@ namespace UpdateThread.Tests
                 Directory.CreateDirectory(Path.Combine(server.Root, "Resourcepool", "pkg", "sub"));
                 File.WriteAllText(Path.Combine(server.Root, "Resourcepool", "pkg", "a.txt"), "a");
                 File.WriteAllText(Path.Combine(server.Root, "Resourcepool", "pkg", "sub", "b.txt"), "b");
-                Ftp ftp = new Ftp("ftp://" + server.Address + "/Resourcepool/", "anonymous", "x", appPath);
+                Ftp ftp = new Ftp("ftp://" + server.Address + "/Resourcepool/", "update", "secret", appPath);
 
                 Assert.True(ftp.RecursiveDownload("pkg", appPath + "\\"));
 
