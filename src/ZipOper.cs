@@ -41,6 +41,10 @@ namespace UpdateThread
             {
                 return false;
             }
+            finally
+            {
+                zip.Close();  //关闭压缩文件，释放文件句柄
+            }
         }
     }
 

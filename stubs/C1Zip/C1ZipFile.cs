@@ -19,6 +19,12 @@ namespace C1.C1Zip
         {
             Entries.fileName = fileName;
         }
+
+        // Nothing is held open, so closing only forgets the file.
+        public void Close()
+        {
+            Entries.fileName = null;
+        }
     }
 
     public class C1ZipEntryCollection
