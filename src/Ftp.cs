@@ -48,6 +48,9 @@ namespace UpdateThread
         public bool JudgeDirExistsFolder(string fileDir, string ftpDir)
         {
             string[] files = GetFileList(ftpDir);
+            //获取列表失败
+            if (files == null)
+                return false;
 
             //获取文件夹名字，即去除最后一个'\'和之前
             fileDir = fileDir.Remove(fileDir.LastIndexOf("\\"));
