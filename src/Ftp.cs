@@ -129,14 +129,14 @@ namespace UpdateThread
                 //获取wget的路径
                 string wgetpath = appPath + "\\Utility\\wget\\wget.exe";
                 //wget参数设置
-                ProcessStartInfo usbinfo = new ProcessStartInfo();
-                usbinfo.FileName = wgetpath;
-                usbinfo.Arguments = subparam;
-                usbinfo.WorkingDirectory = appPath;
-                usbinfo.WindowStyle = ProcessWindowStyle.Hidden;
+                ProcessStartInfo wgetinfo = new ProcessStartInfo();
+                wgetinfo.FileName = wgetpath;
+                wgetinfo.Arguments = subparam;
+                wgetinfo.WorkingDirectory = appPath;
+                wgetinfo.WindowStyle = ProcessWindowStyle.Hidden;
 
                 //启动进程
-                Process process = Process.Start(usbinfo);
+                Process process = Process.Start(wgetinfo);
               
             
                 //wget程序始终运行到下载结束，只有下载完毕才执行后面操作
@@ -179,14 +179,14 @@ namespace UpdateThread
                 //获取wget的路径
                 string wgetpath = appPath + "\\Utility\\wget\\wget.exe";
                 //wget参数设置
-                ProcessStartInfo usbinfo = new ProcessStartInfo();
-                usbinfo.FileName = wgetpath;
-                usbinfo.Arguments = subparam;
-                usbinfo.WorkingDirectory = appPath;
-                usbinfo.WindowStyle = ProcessWindowStyle.Hidden;
+                ProcessStartInfo wgetinfo = new ProcessStartInfo();
+                wgetinfo.FileName = wgetpath;
+                wgetinfo.Arguments = subparam;
+                wgetinfo.WorkingDirectory = appPath;
+                wgetinfo.WindowStyle = ProcessWindowStyle.Hidden;
                 
                 //启动进程
-                Process process = Process.Start(usbinfo);
+                Process process = Process.Start(wgetinfo);
 
 
                 //wget程序始终运行到下载结束，只有下载完毕才执行后面操作
