@@ -237,17 +237,17 @@ namespace UpdateThread
                             File.Delete(file);
 
                             //执行替换
-                            string sDirxx = sDestDir + "\\Extract";
-                            if (Directory.Exists(sDirxx))
+                            string sExtractDir = sDestDir + "\\Extract";
+                            if (Directory.Exists(sExtractDir))
                             {
                                 int nfilesCount = 0;
                                 //获取解压缩出来的文件夹下的文件总数
-                                fr.progressBar.Maximum = GetFilesCount(new DirectoryInfo(sDirxx));
+                                fr.progressBar.Maximum = GetFilesCount(new DirectoryInfo(sExtractDir));
 
                                 //执行
-                                newCopyFolder(sDirxx, sDestDir, fr, ref nfilesCount);
+                                newCopyFolder(sExtractDir, sDestDir, fr, ref nfilesCount);
 
-                                deleteFolder(sDirxx);
+                                deleteFolder(sExtractDir);
                             }
                             
                         }
@@ -310,9 +310,9 @@ namespace UpdateThread
             Directory.Delete(dir);
         }
 
-        private void ChangeFileToNormal(string dir)
+        private void ChangeFileToNormal(string filePath)
         {
-            FileInfo fileAttributeInfo = new FileInfo(dir);
+            FileInfo fileAttributeInfo = new FileInfo(filePath);
             fileAttributeInfo.IsReadOnly = false;
         }
         public void newCopyFolder(string srcFolderPath, string destFolderPath, UpdateForm fr, ref int nfilesCount)
@@ -341,12 +341,12 @@ namespace UpdateThread
             }
 
             DirectoryInfo directoryInfo = new DirectoryInfo(srcFolderPath);
-            DirectoryInfo[] rootDir = directoryInfo.GetDirectories();
+            DirectoryInfo[] subDirs = directoryInfo.GetDirectories();
 
-            foreach (DirectoryInfo rootDir2 in rootDir)
+            foreach (DirectoryInfo subDir in subDirs)
             {
-                string srcFolderPathName = srcFolderPath + "\\" + rootDir2.Name;
-                string destFolderPathName = destFolderPath + "\\" + rootDir2.Name;
+                string srcFolderPathName = srcFolderPath + "\\" + subDir.Name;
+                string destFolderPathName = destFolderPath + "\\" + subDir.Name;
                 newCopyFolder(srcFolderPathName, destFolderPathName, fr, ref nfilesCount);
             }
         }
