@@ -224,7 +224,6 @@ namespace UpdateThread
                 reqFTP.Method = ftpMethod;
                 FtpWebResponse response = (FtpWebResponse)reqFTP.GetResponse();
                 StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.Default);
-                Stream responseStream = response.GetResponseStream();
 
                 string line = reader.ReadLine();
                 while (line != null)
@@ -300,8 +299,6 @@ namespace UpdateThread
             string content = null;
             try
             {
-                //下载文件名字
-                string fileName = System.IO.Path.GetFileName(fileDir);
                 //重新设置路径
                 string fullpath = ftpServerIP + fileDir;
                 //根据设置的路径连接ftp
@@ -313,9 +310,6 @@ namespace UpdateThread
 
                 //获取文件
                 responseStream = response.GetResponseStream();
-
-                //判断长度    
-                long length = response.ContentLength;
 
                 StreamReader sR = new StreamReader(responseStream,Encoding.UTF8);
 

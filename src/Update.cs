@@ -114,9 +114,7 @@ namespace UpdateThread
         /// <returns></returns>
         private int GetFtpFileValue(string ftpFile)
         {
-            int value = int.Parse(m_FtpOper.GetFile(ftpFile));
-            
-            return value;
+            return int.Parse(m_FtpOper.GetFile(ftpFile));
         }
 
         /// <summary>

@@ -67,7 +67,7 @@ namespace UpdateThread
                         }
                         catch (System.Exception e1)
                         {
-                            MessageBox.Show(e1.Message.ToString());
+                            MessageBox.Show(e1.Message);
                         }
                     }
                 }
